@@ -13,6 +13,7 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using CsvHelper;
+using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
 using FenlaVio.ProjectCost.UserImport.Extensions;
 using FenlaVio.ProjectCost.UserImport.Utility;
@@ -650,22 +651,23 @@ namespace FenlaVio.ProjectCost.UserImport
                             // stopping the whole import.
                             csvReader.Configuration.DetectColumnCountChanges = false;
                             csvReader.Configuration.HasHeaderRecord = true;
-                            csvReader.Configuration.IsHeaderCaseSensitive = false;
-                            csvReader.Configuration.TrimFields = true;
-                            csvReader.Configuration.TrimHeaders = true;
+                            csvReader.Configuration.PrepareHeaderForMatch = header => header.Trim().ToLowerInvariant();
+                            csvReader.Configuration.TrimOptions = TrimOptions.Trim;
                             // A column missing from the header does not throw. Such rows are
                             // caught by the per-attribute conversion check.
-                            csvReader.Configuration.WillThrowOnMissingField = false;
+                            csvReader.Configuration.MissingFieldFound = null;
                             csvWriter.Configuration.HasHeaderRecord = true;
 
+                            csvReader.Read();
+                            csvReader.ReadHeader();
                             while (csvReader.Read())
                             {
-                                progress?.Report(csvReader.Row);
+                                progress?.Report(csvReader.Context.Row);
 
                                 // The failed-rows file gets the source file's own headers once, so
                                 // it can be corrected and imported again.
                                 if (!csvWriter.HeaderWritten)
-                                    csvWriter.WriteHeaderFields(csvReader.FieldHeaders);
+                                    csvWriter.WriteHeaderFields(csvReader.Context.HeaderRecord);
 
                                 bool saveRow = false;
 
@@ -673,11 +675,11 @@ namespace FenlaVio.ProjectCost.UserImport
                                 var import = (IImportUser)helper.CreateNew();
 
                                 // ensure that there is no data loss
-                                if (csvReader.CurrentRecord.Length != csvReader.FieldHeaders.Length)
+                                if (csvReader.Context.Record.Length != csvReader.Context.HeaderRecord.Length)
                                 {
                                     saveRow = true;
                                     importFailures++;
-                                    readErrors.Add(ErrorSource.ImportRow, csvReader.Row, "n/a", "n/a", $"Row has invalid number of columns: Expected {csvReader.FieldHeaders.Length}, Actual {csvReader.CurrentRecord.Length}");
+                                    readErrors.Add(ErrorSource.ImportRow, csvReader.Context.Row, "n/a", "n/a", $"Row has invalid number of columns: Expected {csvReader.Context.HeaderRecord.Length}, Actual {csvReader.Context.Record.Length}");
                                 }
                                 else
                                 {
@@ -691,7 +693,7 @@ namespace FenlaVio.ProjectCost.UserImport
                                         {
                                             saveRow = true;
                                             importFailures++;
-                                            readErrors.Add(ErrorSource.ImportRow, csvReader.Row, attribute, value, $"Conversion to {helper[attribute].PropertyType.Name} datatype failed");
+                                            readErrors.Add(ErrorSource.ImportRow, csvReader.Context.Row, attribute, value, $"Conversion to {helper[attribute].PropertyType.Name} datatype failed");
                                         }
                                     }
                                 }
@@ -712,10 +714,10 @@ namespace FenlaVio.ProjectCost.UserImport
                                         if (response.ValidationErrors?.Count() > 0)
                                         {
                                             foreach (var error in response.ValidationErrors)
-                                                readErrors.Add(ErrorSource.CreateUser, csvReader.Row, error.PropertyName, error.PropertyValue, error.ErrorMessage);
+                                                readErrors.Add(ErrorSource.CreateUser, csvReader.Context.Row, error.PropertyName, error.PropertyValue, error.ErrorMessage);
                                         }
                                         else
-                                            readErrors.Add(ErrorSource.CreateUser, csvReader.Row, "n/a", "n/a", response.Message);
+                                            readErrors.Add(ErrorSource.CreateUser, csvReader.Context.Row, "n/a", "n/a", response.Message);
                                     }
                                 }
 
@@ -723,12 +725,12 @@ namespace FenlaVio.ProjectCost.UserImport
                                 if (saveRow)
                                 {
                                     saveErrors = true;
-                                    csvWriter.WriteFields(csvReader.CurrentRecord);
+                                    csvWriter.WriteFields(csvReader.Context.Record);
                                     // The error rows are re-keyed from the row number in the
                                     // source file to the row number in the saved-rows CSV. This
                                     // keeps the .log file written next to it in line with that
                                     // file rather than with the input.
-                                    foreach (var error in readErrors.Where(e => e.RowNumber == csvReader.Row))
+                                    foreach (var error in readErrors.Where(e => e.RowNumber == csvReader.Context.Row))
                                         saveRowErrors.Add(error.ErrorSource, csvWriter.Row, error.PropertyName, error.PropertyValue, error.ErrorMessage);
                                 }
 
@@ -750,7 +752,7 @@ namespace FenlaVio.ProjectCost.UserImport
                         OnShowMessage(new ShowMessageEventArgs("Unable to determine delimiter", "Error"));
                     }
                 }
-                catch (CsvTypeConverterException e)
+                catch (TypeConverterException e)
                 {
                     Log.Write(StringExtensions.JoinIgnoreEmtpy(Environment.NewLine, e.ToString(), e.Data["CsvHelper"]?.ToString()));
                     statusMessage = StringExtensions.JoinIgnoreEmtpy(Environment.NewLine, e.Message, e.Data["CsvHelper"]?.ToString());

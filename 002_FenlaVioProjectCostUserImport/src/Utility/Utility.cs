@@ -81,3 +81,61 @@ namespace FenlaVio.ProjectCost.UserImport.Utility
         #endregion Public fields
     }
 }
+
+namespace FenlaVio.ProjectCost.UserImport.Utility
+{
+    using System.Runtime.InteropServices;
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Win32 POINT structure.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    [System.Serializable()]
+    public struct Point
+    {
+        /// <summary>
+        /// X coordinate.
+        /// </summary>
+        [XmlAttribute]
+        public int X;
+
+        /// <summary>
+        /// Y coordinate.
+        /// </summary>
+        [XmlAttribute]
+        public int Y;
+    }
+
+    /// <summary>
+    /// Win32 RECT structure.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    [System.Serializable()]
+    public struct Rect
+    {
+        /// <summary>
+        /// Left edge.
+        /// </summary>
+        [XmlAttribute]
+        public int Left;
+
+        /// <summary>
+        /// Top edge.
+        /// </summary>
+        [XmlAttribute]
+        public int Top;
+
+        /// <summary>
+        /// Right edge.
+        /// </summary>
+        [XmlAttribute]
+        public int Right;
+
+        /// <summary>
+        /// Bottom edge.
+        /// </summary>
+        [XmlAttribute]
+        public int Bottom;
+    }
+}

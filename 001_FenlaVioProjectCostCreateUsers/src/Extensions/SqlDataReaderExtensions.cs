@@ -1,4 +1,4 @@
-namespace FenlaVio.ProjectCost.UserImport.Extensions
+namespace FenlaVio.ProjectCost.CreateUsers.Extensions
 {
     using System.Data.SqlClient;
 

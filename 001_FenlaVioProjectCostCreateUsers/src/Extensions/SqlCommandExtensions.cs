@@ -1,4 +1,4 @@
-namespace FenlaVio.ProjectCost.UserImport.Extensions
+namespace FenlaVio.ProjectCost.CreateUsers.Extensions
 {
     using System;
     using System.Data;
@@ -17,7 +17,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// </summary>
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
-        public static void AddBigInt(
+        public static SqlCommand AddBigInt(
             this SqlCommand sqlCommand,
             string name)
         {
@@ -28,6 +28,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             // after the command has executed.
             sqlParameter.Direction = ParameterDirection.Output;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -36,7 +37,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddBigInt(
+        public static SqlCommand AddBigInt(
             this SqlCommand sqlCommand,
             string name,
             long value)
@@ -47,6 +48,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             sqlParameter.Direction = ParameterDirection.Input;
             sqlParameter.Value = value;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -54,7 +56,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// </summary>
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
-        public static void AddBoolean(
+        public static SqlCommand AddBoolean(
             this SqlCommand sqlCommand,
             string name)
         {
@@ -64,6 +66,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             // This is an output bit parameter. Read it with GetBoolean after execution.
             sqlParameter.Direction = ParameterDirection.Output;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -72,7 +75,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddBoolean(
+        public static SqlCommand AddBoolean(
             this SqlCommand sqlCommand,
             string name,
             bool value)
@@ -83,6 +86,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             sqlParameter.Direction = ParameterDirection.Input;
             sqlParameter.Value = value;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -90,7 +94,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// </summary>
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
-        public static void AddDateTime(
+        public static SqlCommand AddDateTime(
             this SqlCommand sqlCommand,
             string name)
         {
@@ -100,6 +104,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             // This is an output datetime parameter. Read it with GetDateTime after execution.
             sqlParameter.Direction = ParameterDirection.Output;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -108,7 +113,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddDateTime(
+        public static SqlCommand AddDateTime(
             this SqlCommand sqlCommand,
             string name,
             DateTime value)
@@ -119,6 +124,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             sqlParameter.Direction = ParameterDirection.Input;
             sqlParameter.Value = value;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -127,7 +133,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddDateTime(
+        public static SqlCommand AddDateTime(
             this SqlCommand sqlCommand,
             string name,
             DateTime? value)
@@ -155,6 +161,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             }
 
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -162,7 +169,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// </summary>
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
-        public static void AddDecimal(
+        public static SqlCommand AddDecimal(
             this SqlCommand sqlCommand,
             string name)
         {
@@ -177,6 +184,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             // This is an output decimal parameter. Read it with GetDecimal after execution.
             sqlParameter.Direction = ParameterDirection.Output;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -185,7 +193,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddDecimal(
+        public static SqlCommand AddDecimal(
             this SqlCommand sqlCommand,
             string name,
             decimal value)
@@ -200,6 +208,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             sqlParameter.Direction = ParameterDirection.Input;
             sqlParameter.Value = value;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -208,7 +217,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddDecimal(
+        public static SqlCommand AddDecimal(
             this SqlCommand sqlCommand,
             string name,
             decimal? value)
@@ -238,6 +247,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             }
 
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -245,7 +255,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// </summary>
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
-        public static void AddDecimal7(
+        public static SqlCommand AddDecimal7(
             this SqlCommand sqlCommand,
             string name)
         {
@@ -258,6 +268,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             sqlParameter.Scale = 7;
             sqlParameter.Direction = ParameterDirection.Output;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -266,7 +277,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddDecimal7(
+        public static SqlCommand AddDecimal7(
             this SqlCommand sqlCommand,
             string name,
             decimal value)
@@ -280,6 +291,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             sqlParameter.Direction = ParameterDirection.Input;
             sqlParameter.Value = value;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -287,7 +299,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// </summary>
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
-        public static void AddImage(
+        public static SqlCommand AddImage(
             this SqlCommand sqlCommand,
             string name)
         {
@@ -297,6 +309,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             // This is an output image parameter. No getter is defined for it in this class.
             sqlParameter.Direction = ParameterDirection.Output;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -305,7 +318,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="image">Parameter image.</param>
-        public static void AddImage(
+        public static SqlCommand AddImage(
             this SqlCommand sqlCommand,
             string name,
             byte[] image)
@@ -316,6 +329,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             sqlParameter.Direction = ParameterDirection.Input;
             sqlParameter.Value = image;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -323,7 +337,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// </summary>
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
-        public static void AddInt(
+        public static SqlCommand AddInt(
             this SqlCommand sqlCommand,
             string name)
         {
@@ -333,6 +347,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             // This is an output int parameter. Read it with GetInt after execution.
             sqlParameter.Direction = ParameterDirection.Output;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -341,7 +356,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddInt(
+        public static SqlCommand AddInt(
             this SqlCommand sqlCommand,
             string name,
             int value)
@@ -352,6 +367,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             sqlParameter.Direction = ParameterDirection.Input;
             sqlParameter.Value = value;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -359,7 +375,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// </summary>
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
-        public static void AddShort(
+        public static SqlCommand AddShort(
             this SqlCommand sqlCommand,
             string name)
         {
@@ -369,6 +385,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             // This is an output smallint parameter. Read it with GetShort after execution.
             sqlParameter.Direction = ParameterDirection.Output;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -377,7 +394,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddShort(
+        public static SqlCommand AddShort(
             this SqlCommand sqlCommand,
             string name,
             short value)
@@ -388,6 +405,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             sqlParameter.Direction = ParameterDirection.Input;
             sqlParameter.Value = value;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -396,7 +414,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="size">Size of parameter.</param>
-        public static void AddString(
+        public static SqlCommand AddString(
             this SqlCommand sqlCommand,
             string name,
             int size)
@@ -409,6 +427,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
                 size);
             sqlParameter.Direction = ParameterDirection.Output;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -418,7 +437,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="name">Parameter name.</param>
         /// <param name="size">Size of parameter.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddString(
+        public static SqlCommand AddString(
             this SqlCommand sqlCommand,
             string name,
             int size,
@@ -434,6 +453,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             // DBNull.Value instead sends an explicit SQL NULL.
             sqlParameter.Value = value == null ? (object)DBNull.Value : value;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
@@ -442,7 +462,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
         /// <param name="sqlCommand">SqlCommand to update.</param>
         /// <param name="name">Parameter name.</param>
         /// <param name="value">Parameter value.</param>
-        public static void AddText(
+        public static SqlCommand AddText(
             this SqlCommand sqlCommand,
             string name,
             string value)
@@ -453,6 +473,7 @@ namespace FenlaVio.ProjectCost.UserImport.Extensions
             sqlParameter.Direction = ParameterDirection.Input;
             sqlParameter.Value = value;
             sqlCommand.Parameters.Add(sqlParameter);
+            return sqlCommand;
         }
 
         /// <summary>
