@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Permissions;
 
 [assembly: AssemblyCompany("FenlaVio, Inc.")]
@@ -9,6 +10,7 @@ using System.Security.Permissions;
 
 [assembly: AssemblyFileVersion("2.1.0.0")]
 [assembly: AssemblyVersion("2.1.0.0")]
+[assembly: InternalsVisibleTo("FenlaVio.ProjectCost.Tests")]
 
 namespace FenlaVio.ProjectCost.CreateUsers
 {

@@ -388,9 +388,7 @@ namespace FenlaVio.ProjectCost.CreateUsers
                 errors.Add(new UserError(nameof(user.UserId), user.UserId, "Missing"));
             }
 
-            // IndexOf greater than zero means a backslash in the first position is not caught by
-            // this check.
-            if (user.UserId.IndexOf("\\") > 0)
+            if (user.UserId.IndexOf("\\") >= 0)
             {
                 errors.Add(new UserError(nameof(user.UserId), user.UserId, "Invalid Character \\"));
             }
@@ -507,8 +505,8 @@ namespace FenlaVio.ProjectCost.CreateUsers
             bool legacy = false;
 
             // Returns null when pc00400 does not exist, 1 when both zImpersonation and
-            // zUseRates2FilterProjects columns are present, and 0 otherwise; the result picks
-            // which create statement runs.
+            // zUseRates2FilterProjects columns are present, and 0 otherwise; 0 is the legacy
+            // structure that CreateUserLegacy is written for.
             using (SqlCommand sqlCommand = this.CreateSqlCommand("select case when object_id('pc00400', 'U') is null then null when col_length('pc00400', 'zImpersonation') > 0 and col_length('pc00400', 'zUseRates2FilterProjects') > 0 then 1 else 0 end;", true))
             {
                 { // evaluate legacy version
@@ -519,7 +517,7 @@ namespace FenlaVio.ProjectCost.CreateUsers
                     // pc00400.
                     if (evaluatePC00400Structure is int evaluatePC00400StructureResult)
                     {
-                        legacy = evaluatePC00400StructureResult == 1;
+                        legacy = evaluatePC00400StructureResult == 0;
                     }
                     else
                     {
