@@ -1,0 +1,38 @@
+using FenlaVio.ProjectCost.CreateUsers;
+using FenlaVio.ProjectCost.CreateUsers.DataContracts;
+using Xunit;
+
+namespace FenlaVio.ProjectCost.Tests
+{
+    /// <summary>
+    /// The service's job on the SQL Server stand-in, with the settings of this project's App.config.
+    /// </summary>
+    public class ServiceTests
+    {
+        private static CreateUserResponse Call(SessionContext sessionContext)
+        {
+            return new CreateUsersService().CreateUser(new CreateUserRequest { SessionContext = sessionContext, UserId = "SVCUSER", UserName = "Service User", UserPassword = "Pa55word!", EmailAddress = string.Empty });
+        }
+
+        [Fact]
+        public void TheServiceLogsOnWithTheSessionKeyAndTheRegistrationCheckRefuses()
+        {
+            var response = Call(new SessionContext { CompanyId = "TWO", Key = StandIn.ServiceKey });
+            Assert.False(response.Success);
+            Assert.Equal("Not Registered", response.Message);
+
+            var wrongKey = Call(new SessionContext { CompanyId = "TWO", Key = "not the key" });
+            Assert.False(wrongKey.Success);
+            Assert.Equal("Log On Failed", wrongKey.Message);
+        }
+
+        [Fact]
+        public void ARequestWithoutASessionContextAnswersTheErrorText()
+        {
+            var response = Call(null);
+            Assert.False(response.Success);
+            Assert.StartsWith("System.ArgumentNullException", response.Message);
+            Assert.Contains("sessionContext", response.Message);
+        }
+    }
+}
