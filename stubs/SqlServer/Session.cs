@@ -27,7 +27,7 @@ class Ctx
 
 class Session(Server server)
 {
-    private static readonly HashSet<string> Aggregates = new(StringComparer.OrdinalIgnoreCase) { "count", "count_big", "sum", "min", "max", "avg", "checksum_agg" };
+    private static readonly HashSet<string> Aggregates = new(StringComparer.OrdinalIgnoreCase) { "count", "checksum_agg" };
     private readonly Dictionary<string, Table> tempTables = new(StringComparer.OrdinalIgnoreCase);
     private bool returned;
 
@@ -122,10 +122,8 @@ class Session(Server server)
                 Execute(string.Concat(list.Strings.Select(x => Eval(x, ctx).AsString())));
                 break;
             case PredicateSetStatement:
-            case SetOnOffStatement:
             case CreateUserStatement:
             case AlterRoleStatement:
-            case PrintStatement:
                 break;
             default:
                 throw new SqlError(40000, $"The stand-in does not run {statement.GetType().Name}.");
@@ -166,12 +164,6 @@ class Session(Server server)
                 break;
             case SelectInsertSource sel:
                 rows.AddRange(Query(sel.Select, ctx).Rows);
-                break;
-            case ExecuteInsertSource exec:
-                var previous = OnResult;
-                OnResult = result => rows.AddRange(result.Rows);
-                try { Run(new ExecuteStatement { ExecuteSpecification = exec.Execute }, ctx.Vars); }
-                finally { OnResult = previous; }
                 break;
         }
         foreach (var values in rows)
@@ -410,7 +402,6 @@ class Session(Server server)
             "varchar" or "char" => new SqlType(Kind.VarChar, Arg(0, 30)),
             "nvarchar" or "nchar" => new SqlType(Kind.NVarChar, Arg(0, 30)),
             "sysname" => new SqlType(Kind.NVarChar, 128),
-            "text" or "ntext" => new SqlType(Kind.Text, -1),
             _ => throw new SqlError(2715, $"Column, parameter, or variable: Cannot find data type {name}."),
         };
     }
@@ -436,32 +427,12 @@ class Session(Server server)
                 return Column(c, ctx);
             case ParenthesisExpression p:
                 return Eval(p.Expression, ctx);
-            case UnaryExpression u:
-                var operand = Eval(u.Expression, ctx);
-                return u.UnaryExpressionType == UnaryExpressionType.Negative && !operand.IsNull ? new Val(operand.Type, -operand.AsDecimal()).To(operand.Type) : operand;
             case BinaryExpression b:
                 return Arithmetic(b.BinaryExpressionType, Eval(b.FirstExpression, ctx), Eval(b.SecondExpression, ctx));
             case SearchedCaseExpression c:
                 foreach (var when in c.WhenClauses)
                     if (Test(when.WhenExpression, ctx) == true) return Eval(when.ThenExpression, ctx);
                 return c.ElseExpression != null ? Eval(c.ElseExpression, ctx) : Val.Null(Eval(c.WhenClauses[0].ThenExpression, ctx).Type);
-            case SimpleCaseExpression c:
-                var input = Eval(c.InputExpression, ctx);
-                foreach (var when in c.WhenClauses)
-                {
-                    var candidate = Eval(when.WhenExpression, ctx);
-                    if (!input.IsNull && !candidate.IsNull && Val.Compare(input, candidate) == 0) return Eval(when.ThenExpression, ctx);
-                }
-                return c.ElseExpression != null ? Eval(c.ElseExpression, ctx) : Val.Null(Eval(c.WhenClauses[0].ThenExpression, ctx).Type);
-            case IIfCall i:
-                return Test(i.Predicate, ctx) == true ? Eval(i.ThenExpression, ctx) : Eval(i.ElseExpression, ctx);
-            case CoalesceExpression c:
-                var values = c.Expressions.Select(e => Eval(e, ctx)).ToList();
-                return values.FirstOrDefault(v => !v.IsNull) ?? values[0];
-            case NullIfExpression n:
-                var first = Eval(n.FirstExpression, ctx);
-                var second = Eval(n.SecondExpression, ctx);
-                return !first.IsNull && !second.IsNull && Val.Compare(first, second) == 0 ? Val.Null(first.Type) : first;
             case CastCall c:
                 return Eval(c.Parameter, ctx).To(TypeOf(c.DataType));
             case ConvertCall c:
@@ -470,10 +441,6 @@ class Session(Server server)
                 var result = Query(q.QueryExpression, ctx);
                 if (result.Rows.Count > 1) throw new SqlError(512, "Subquery returned more than 1 value.");
                 return result.Rows.Count == 1 ? result.Rows[0][0] : Val.Null(result.Columns[0].Type);
-            case LeftFunctionCall f:
-                return Function("left", f.Parameters, ctx);
-            case RightFunctionCall f:
-                return Function("right", f.Parameters, ctx);
             case FunctionCall f:
                 return Function(f.FunctionName.Value.ToLowerInvariant(), f.Parameters, ctx);
             default:
@@ -504,18 +471,10 @@ class Session(Server server)
         if (op == BinaryExpressionType.Add && (a.Value is string || b.Value is string) && !(a.Type.IsNumber || b.Type.IsNumber))
             return new Val(type, a.AsString() + b.AsString());
         decimal x = a.AsDecimal(), y = b.AsDecimal();
-        if ((op == BinaryExpressionType.Divide || op == BinaryExpressionType.Modulo) && y == 0)
-            throw new SqlError(8134, "Divide by zero error encountered.");
         decimal r = op switch
         {
             BinaryExpressionType.Add => x + y,
             BinaryExpressionType.Subtract => x - y,
-            BinaryExpressionType.Multiply => x * y,
-            BinaryExpressionType.Divide => type.Kind == Kind.Decimal ? x / y : Math.Truncate(x / y),
-            BinaryExpressionType.Modulo => x % y,
-            BinaryExpressionType.BitwiseAnd => (long)x & (long)y,
-            BinaryExpressionType.BitwiseOr => (long)x | (long)y,
-            BinaryExpressionType.BitwiseXor => (long)x ^ (long)y,
             _ => throw new SqlError(40000, $"The stand-in does not evaluate {op}."),
         };
         return new Val(type, r).To(type.Kind == Kind.Decimal ? type with { Scale = Math.Max(type.Scale, r.Scale) } : type);
@@ -526,10 +485,6 @@ class Session(Server server)
     {
         switch (expression)
         {
-            case BooleanParenthesisExpression p:
-                return Test(p.Expression, ctx);
-            case BooleanNotExpression n:
-                return !Test(n.Expression, ctx);
             case BooleanBinaryExpression b:
                 var left = Test(b.FirstExpression, ctx);
                 if (b.BinaryExpressionType == BooleanBinaryExpressionType.And)
@@ -556,21 +511,6 @@ class Session(Server server)
             }
             case ExistsPredicate e:
                 return Query(e.Subquery.QueryExpression, ctx).Rows.Count > 0;
-            case InPredicate i:
-            {
-                var value = Eval(i.Expression, ctx);
-                if (value.IsNull) return null;
-                var candidates = i.Subquery != null ? Query(i.Subquery.QueryExpression, ctx).Rows.Select(r => r[0]) : i.Values.Select(v => Eval(v, ctx));
-                return candidates.Any(v => !v.IsNull && Val.Compare(value, v) == 0) != i.NotDefined;
-            }
-            case LikePredicate l:
-            {
-                var value = Eval(l.FirstExpression, ctx);
-                var pattern = Eval(l.SecondExpression, ctx);
-                if (value.IsNull || pattern.IsNull) return null;
-                var regex = "^" + Regex.Replace(pattern.AsString().TrimEnd(' '), @"%|_|\[[^\]]*\]|[^%_\[]+", m => m.Value switch { "%" => ".*", "_" => ".", _ => m.Value.StartsWith('[') ? m.Value : Regex.Escape(m.Value) }) + "$";
-                return Regex.IsMatch(value.AsString().TrimEnd(' '), regex, RegexOptions.IgnoreCase | RegexOptions.Singleline) != l.NotDefined;
-            }
             default:
                 throw new SqlError(40000, $"The stand-in does not evaluate {expression.GetType().Name}.");
         }
@@ -586,18 +526,9 @@ class Session(Server server)
         switch (name)
         {
             case "rtrim": return Str(s => s.TrimEnd(' '));
-            case "ltrim": return Str(s => s.TrimStart(' '));
-            case "trim": return Str(s => s.Trim(' '));
-            case "upper": return Str(s => s.ToUpperInvariant());
-            case "lower": return Str(s => s.ToLowerInvariant());
-            case "len": return args[0].IsNull ? Val.Null(SqlType.Int) : Val.Of(args[0].AsString().TrimEnd(' ').Length);
             case "isnull": return args[0].IsNull ? args[1].To(args[0].Type) : args[0];
             case "replace":
                 return args.Any(a => a.IsNull) ? Val.Null(varchar) : new Val(args[0].Type, Regex.Replace(args[0].AsString(), Regex.Escape(args[1].AsString()), args[2].AsString().Replace("$", "$$"), RegexOptions.IgnoreCase));
-            case "substring":
-                return args[0].IsNull ? args[0] : Str(s => Substring(s, (int)args[1].AsDecimal() - 1, (int)args[2].AsDecimal()));
-            case "left": return Str(s => Substring(s, 0, (int)args[1].AsDecimal()));
-            case "right": return Str(s => s.Substring(Math.Max(0, s.Length - (int)args[1].AsDecimal())));
             case "quotename":
             {
                 if (args[0].IsNull) return Val.Null(varchar);
@@ -622,23 +553,16 @@ class Session(Server server)
                 return Val.Of(args.Count == 0 ? Db(null).Name : server.Databases.Values.FirstOrDefault(d => d.Id == (int)args[0].AsDecimal())?.Name);
             case "getdate":
                 return new Val(SqlType.DateTime, DateTime.Now);
-            case "checksum":
             case "binary_checksum":
             {
                 int hash = 0;
                 foreach (var arg in args)
-                    hash = ((hash << 4) | (int)((uint)hash >> 28)) ^ (arg.IsNull ? 0 : StableHash(name == "checksum" ? arg.AsString().TrimEnd(' ').ToUpperInvariant() : arg.AsString()));
+                    hash = ((hash << 4) | (int)((uint)hash >> 28)) ^ (arg.IsNull ? 0 : StableHash(arg.AsString()));
                 return Val.Of(hash);
             }
             default:
                 throw new SqlError(195, $"'{name}' is not a recognized built-in function name.", 15);
         }
-    }
-
-    private static string Substring(string s, int start, int length)
-    {
-        int from = Math.Clamp(start, 0, s.Length);
-        return s.Substring(from, Math.Clamp(length + Math.Min(start, 0), 0, s.Length - from));
     }
 
     private static int StableHash(string s)
@@ -658,16 +582,8 @@ class Session(Server server)
         bool star = parameters.Count == 1 && parameters[0] is ColumnReferenceExpression { ColumnType: ColumnType.Wildcard };
         var values = star ? ctx.Group.Select(_ => Val.Of(1)).ToList()
             : ctx.Group.Select(r => Eval(parameters[0], ctx.With(r))).Where(v => !v.IsNull).ToList();
-        var type = values.FirstOrDefault()?.Type ?? (star ? SqlType.Int : TypeOnly(c => Eval(parameters[0], c), ctx));
-        switch (name)
-        {
-            case "count": return Val.Of(values.Count);
-            case "count_big": return new Val(SqlType.BigInt, (long)values.Count);
-            case "checksum_agg": return values.Count == 0 ? Val.Null(SqlType.Int) : Val.Of(values.Aggregate(0, (h, v) => h ^ (int)v.AsDecimal()));
-            case "sum": return values.Count == 0 ? Val.Null(type) : new Val(type, values.Sum(v => v.AsDecimal())).To(type);
-            case "avg": return values.Count == 0 ? Val.Null(type) : new Val(type, values.Average(v => v.AsDecimal())).To(type);
-            case "min": return values.Count == 0 ? Val.Null(type) : values.Aggregate((a, b) => Val.Compare(a, b) <= 0 ? a : b);
-            default: return values.Count == 0 ? Val.Null(type) : values.Aggregate((a, b) => Val.Compare(a, b) >= 0 ? a : b);
-        }
+        if (name == "count")
+            return Val.Of(values.Count);
+        return values.Count == 0 ? Val.Null(SqlType.Int) : Val.Of(values.Aggregate(0, (h, v) => h ^ (int)v.AsDecimal()));
     }
 }

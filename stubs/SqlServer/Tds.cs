@@ -225,7 +225,7 @@ class TdsReader(byte[] data, int position)
         byte token = Byte();
         switch (token)
         {
-            case 0x26: case 0x68: case 0x6A: case 0x6C: case 0x6F: case 0x6D:
+            case 0x26: case 0x68: case 0x6A: case 0x6C: case 0x6F:
             {
                 int max = Byte();
                 int precision = token is 0x6A or 0x6C ? Byte() : 0;
@@ -236,17 +236,10 @@ class TdsReader(byte[] data, int position)
                     0x68 => SqlType.Bit,
                     0x6F => SqlType.DateTime,
                     0x6A or 0x6C => new SqlType(Kind.Decimal, 0, precision, scale),
-                    0x6D => new SqlType(Kind.Decimal, 0, 38, 10),
                     _ => max switch { 1 => new SqlType(Kind.TinyInt), 2 => SqlType.SmallInt, 8 => SqlType.BigInt, _ => SqlType.Int },
                 };
-                return (type, length == 0 ? Val.Null(type) : new Val(type, Fixed(type, token, Take(length))));
+                return (type, length == 0 ? Val.Null(type) : new Val(type, Fixed(type, Take(length))));
             }
-            case 0x30: return (new SqlType(Kind.TinyInt), new Val(new SqlType(Kind.TinyInt), Take(1)[0]));
-            case 0x32: return (SqlType.Bit, new Val(SqlType.Bit, Take(1)[0] != 0));
-            case 0x34: return (SqlType.SmallInt, new Val(SqlType.SmallInt, BitConverter.ToInt16(Take(2))));
-            case 0x38: return (SqlType.Int, new Val(SqlType.Int, BitConverter.ToInt32(Take(4))));
-            case 0x7F: return (SqlType.BigInt, new Val(SqlType.BigInt, BitConverter.ToInt64(Take(8))));
-            case 0x3D: return (SqlType.DateTime, new Val(SqlType.DateTime, Fixed(SqlType.DateTime, token, Take(8))));
             case 0xE7: case 0xEF: case 0xA7: case 0xAF:
             {
                 int max = UShort();
@@ -272,9 +265,10 @@ class TdsReader(byte[] data, int position)
             }
             case 0x23: case 0x63:
             {
+                // SqlClient sends a long statement as ntext
                 Int();
                 Take(5);
-                var type = new SqlType(Kind.Text, -1);
+                var type = SqlType.NVarCharMax;
                 int length = Int();
                 return (type, length < 0 ? Val.Null(type) : new Val(type, token == 0x63 ? Encoding.Unicode.GetString(Take(length)) : Encoding.Latin1.GetString(Take(length))));
             }
@@ -283,7 +277,7 @@ class TdsReader(byte[] data, int position)
         }
     }
 
-    private static object Fixed(SqlType type, byte token, byte[] bytes)
+    private static object Fixed(SqlType type, byte[] bytes)
     {
         switch (type.Kind)
         {
@@ -297,7 +291,6 @@ class TdsReader(byte[] data, int position)
                     ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(bytes, 0)).AddMinutes(BitConverter.ToUInt16(bytes, 2))
                     : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(bytes, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(bytes, 4) * 10 / 3.0));
             default:
-                if (token == 0x6D) return (decimal)(bytes.Length == 4 ? BitConverter.ToSingle(bytes) : BitConverter.ToDouble(bytes));
                 var magnitude = new System.Numerics.BigInteger(bytes.AsSpan(1), isUnsigned: true);
                 var value = (decimal)magnitude / (decimal)Math.Pow(10, type.Scale);
                 return bytes[0] == 1 ? value : -value;
@@ -349,7 +342,7 @@ class TokenWriter
         }
     }
 
-    private static bool IsPlp(SqlType type) => type.Kind == Kind.Text || type.Length < 0 || type.Length > 4000;
+    private static bool IsPlp(SqlType type) => type.Length < 0 || type.Length > 4000;
 
     private void TypeInfo(SqlType type)
     {

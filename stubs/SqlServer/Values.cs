@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace SqlServerStandIn;
 
-enum Kind { Bit, TinyInt, SmallInt, Int, BigInt, Decimal, DateTime, VarChar, NVarChar, Text }
+enum Kind { Bit, TinyInt, SmallInt, Int, BigInt, Decimal, DateTime, VarChar, NVarChar }
 
 /// <summary>A SQL type; Length is in characters for strings, -1 for max.</summary>
 record SqlType(Kind Kind, int Length = 0, int Precision = 0, int Scale = 0)
@@ -16,7 +16,7 @@ record SqlType(Kind Kind, int Length = 0, int Precision = 0, int Scale = 0)
     public static readonly SqlType NVarChar = new(Kind.NVarChar, 4000);
     public static readonly SqlType NVarCharMax = new(Kind.NVarChar, -1);
 
-    public bool IsString => Kind is Kind.VarChar or Kind.NVarChar or Kind.Text;
+    public bool IsString => Kind is Kind.VarChar or Kind.NVarChar;
     public bool IsNumber => Kind is Kind.Bit or Kind.TinyInt or Kind.SmallInt or Kind.Int or Kind.BigInt or Kind.Decimal;
 
     /// <summary>Storage size in bytes, as col_length and sys.columns give it.</summary>
@@ -28,7 +28,6 @@ record SqlType(Kind Kind, int Length = 0, int Precision = 0, int Scale = 0)
         Kind.BigInt or Kind.DateTime => 8,
         Kind.Decimal => Precision <= 9 ? 5 : Precision <= 19 ? 9 : Precision <= 28 ? 13 : 17,
         Kind.NVarChar => Length < 0 ? -1 : Length * 2,
-        Kind.Text => 16,
         _ => Length,
     };
 
@@ -36,7 +35,7 @@ record SqlType(Kind Kind, int Length = 0, int Precision = 0, int Scale = 0)
     public int SystemTypeId => Kind switch
     {
         Kind.Bit => 104, Kind.TinyInt => 48, Kind.SmallInt => 52, Kind.Int => 56, Kind.BigInt => 127,
-        Kind.Decimal => 106, Kind.DateTime => 61, Kind.VarChar => 167, Kind.NVarChar => 231, _ => 35,
+        Kind.Decimal => 106, Kind.DateTime => 61, Kind.VarChar => 167, _ => 231,
     };
 
     /// <summary>The wider of two types, as an expression on both gives it.</summary>
