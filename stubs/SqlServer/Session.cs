@@ -474,7 +474,6 @@ class Session(Server server)
         decimal r = op switch
         {
             BinaryExpressionType.Add => x + y,
-            BinaryExpressionType.Subtract => x - y,
             _ => throw new SqlError(40000, $"The stand-in does not evaluate {op}."),
         };
         return new Val(type, r).To(type.Kind == Kind.Decimal ? type with { Scale = Math.Max(type.Scale, r.Scale) } : type);
