@@ -210,15 +210,7 @@ namespace FenlaVio.ProjectCost.CreateUsers
 
                 using (SqlDataReader sqlDataReader = sqlCommand.ExecuteReader())
                 {
-                    // The output parameter is read while the reader is still open; an error
-                    // message there stops creation with an exception instead of returning
-                    // per-field errors.
-                    string errorMessage = sqlCommand.GetString("@ErrorMessage");
-                    if (!string.IsNullOrWhiteSpace(errorMessage))
-                    {
-                        throw new CreateUserException(errorMessage);
-                    }
-                    else if (sqlDataReader.Read())
+                    if (sqlDataReader.Read())
                     {
                         // The values read back replace what the caller sent, so later checks and
                         // the create statement use the values as the database returned them.
@@ -295,6 +287,14 @@ namespace FenlaVio.ProjectCost.CreateUsers
                             errors.Add(new UserError(nameof(user.WindowsAccountName), user.WindowsAccountName, windowsIdError));
                         }
                     }
+                }
+
+                // The output parameter is filled only once the reader is closed; an error message
+                // there stops creation with an exception instead of returning per-field errors.
+                string errorMessage = sqlCommand.GetString("@ErrorMessage");
+                if (!string.IsNullOrWhiteSpace(errorMessage))
+                {
+                    throw new CreateUserException(errorMessage);
                 }
             }
 
@@ -705,16 +705,19 @@ namespace FenlaVio.ProjectCost.CreateUsers
             catch (ArgumentException e)
             {
                 Log.Warn("SqlConnection.ConnectionString argument exception", e);
+                this.sqlConnection.Close();
                 return null;
             }
             catch (InvalidOperationException e)
             {
                 Log.Warn("SqlConnection.Open() invalid operation exception", e);
+                this.sqlConnection.Close();
                 return null;
             }
             catch (SqlException e)
             {
                 Log.Warn("SqlConnection.Open() Sql exception", e);
+                this.sqlConnection.Close();
                 // Errors 923 and 924 are passed on to the caller, while every other SQL error is
                 // logged and becomes a null result.
                 if (e.Number == 923 || e.Number == 924)

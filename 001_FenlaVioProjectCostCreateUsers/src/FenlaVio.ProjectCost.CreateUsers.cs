@@ -729,7 +729,8 @@ namespace FenlaVio.ProjectCost.CreateUsers
       }
       catch (Exception ex)
       {
-        return new DataContracts.CreateUserResponse(ex.ToString());
+        Log.Warn("Unexpected Exception", ex);
+        return new DataContracts.CreateUserResponse(ex.Message);
       }
       finally
       {

@@ -56,8 +56,9 @@ namespace FenlaVio.ProjectCost.CreateUsers
 									filter.Surname = "*";
 
 									using (var searcher = new PrincipalSearcher(filter))
+									using (var results = searcher.FindAll())
 									{
-										foreach (UserPrincipal user in searcher.FindAll())
+										foreach (UserPrincipal user in results)
 										{
 											this.Users.Add(new WindowsUser(user));
 										}
@@ -85,8 +86,9 @@ namespace FenlaVio.ProjectCost.CreateUsers
 							filter.DisplayName = "*";
 
 							using (var searcher = new PrincipalSearcher(filter))
+							using (var results = searcher.FindAll())
 							{
-								foreach (UserPrincipal user in searcher.FindAll())
+								foreach (UserPrincipal user in results)
 								{
 									this.Users.Add(new WindowsUser(user));
 								}

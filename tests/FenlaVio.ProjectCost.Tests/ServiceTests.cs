@@ -27,12 +27,11 @@ namespace FenlaVio.ProjectCost.Tests
         }
 
         [Fact]
-        public void ARequestWithoutASessionContextAnswersTheErrorText()
+        public void ARequestWithoutASessionContextAnswersTheErrorMessageWithoutItsStackTrace()
         {
             var response = Call(null);
             Assert.False(response.Success);
-            Assert.StartsWith("System.ArgumentNullException", response.Message);
-            Assert.Contains("sessionContext", response.Message);
+            Assert.Equal(new System.ArgumentNullException("sessionContext").Message, response.Message);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace FenlaVio.ProjectCost.CreateUsers.Extensions
 		internal static int DecimalPlaces(this decimal value)
 		{
 			value = Math.Abs(value);
-			value -= (int)value;
+			value -= Math.Truncate(value);
 			int decimalPlaces = 0;
 
 			for (; value > 0; value *= 10, value -= (int)value)

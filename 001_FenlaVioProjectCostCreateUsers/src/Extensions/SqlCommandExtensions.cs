@@ -471,7 +471,7 @@ namespace FenlaVio.ProjectCost.CreateUsers.Extensions
                 name,
                 SqlDbType.Text);
             sqlParameter.Direction = ParameterDirection.Input;
-            sqlParameter.Value = value;
+            sqlParameter.Value = value == null ? (object)DBNull.Value : value;
             sqlCommand.Parameters.Add(sqlParameter);
             return sqlCommand;
         }

@@ -37,6 +37,7 @@ namespace FenlaVio.ProjectCost.CreateUsers.UserImport
         {
             try
             {
+                dataAccess?.Dispose();
                 dataAccess = new DataAccess(sqlServer, sqlLoginId, sqlPassword, systemDatabaseName, useDatabaseName);
                 return dataAccess.Connection.State == ConnectionState.Open;
             }
