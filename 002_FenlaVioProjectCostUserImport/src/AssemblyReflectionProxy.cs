@@ -32,11 +32,16 @@ namespace FenlaVio.ProjectCost.UserImport
       // assembly first.
       ResolveEventHandler resolveEventHandler = (s, e) => OnReflectionOnlyResolve(e, directory);
       AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += resolveEventHandler;
-      // Needs the loaded Location to have the same text as the path given to LoadAssembly.
-      var value = AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies().FirstOrDefault(a => a.Location.CompareTo(this.assemblyPath) == 0);
-      var result = func(value);
-      AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= resolveEventHandler;
-      return result;
+      try
+      {
+        // Needs the loaded Location to have the same text as the path given to LoadAssembly.
+        var value = AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies().FirstOrDefault(a => a.Location.CompareTo(this.assemblyPath) == 0);
+        return func(value);
+      }
+      finally
+      {
+        AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= resolveEventHandler;
+      }
     }
 
     private System.Reflection.Assembly OnReflectionOnlyResolve(ResolveEventArgs args, DirectoryInfo directory)

@@ -18,7 +18,7 @@ namespace FenlaVio.ProjectCost.UserImport
     internal static void Write(string logEntryText)
     {
       // note: always Open an existing log file or create a new log file; never overwrite an existing log file.
-      using (var sw = new StreamWriter(Program.LogFile, true, Encoding.ASCII))
+      using (var sw = new StreamWriter(Program.LogFile, true, Encoding.UTF8))
       {
         sw.WriteLine(string.Format("======== {0:yyyy-MM-dd HH:mm:ss} ========", DateTime.Now));
         using (var sr = new StringReader(logEntryText))

@@ -173,9 +173,11 @@ namespace FenlaVio.ProjectCost.UserImport
          {
          if (errors != null)
             {
-            // Lists are emptied before the events fire, so handlers already see no errors; the
-            // dictionary itself is cleared afterwards because it cannot change during the loop.
-            foreach (var errorKeyValue in errors)
+            // Lists are emptied and the dictionary cleared before the events fire, so handlers
+            // already see no errors and HasErrors reads false; the loop runs over a copy.
+            var cleared = new Dictionary<string, List<string>>(errors);
+            errors.Clear();
+            foreach (var errorKeyValue in cleared)
                {
                errorKeyValue.Value.Clear();
                OnErrorsChanged(errorKeyValue.Key);
@@ -186,7 +188,6 @@ namespace FenlaVio.ProjectCost.UserImport
                   OnErrorsChanged(null);
                   }
                }
-            errors.Clear();
             }
          }
       }

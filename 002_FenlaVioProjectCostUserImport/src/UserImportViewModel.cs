@@ -789,29 +789,34 @@ namespace FenlaVio.ProjectCost.UserImport
 
             // Only offered when at least one row failed. The temporary CSV already holds the
             // header and every failed row exactly as read.
-            if (saveErrors) // save any error rows to a file
+            try
             {
-                var pathNameToCopy = GetSavePathName("Save failed rows to a new CSV file?");
-                if (!string.IsNullOrWhiteSpace(pathNameToCopy))
+                if (saveErrors) // save any error rows to a file
                 {
-                    // The log sits beside the chosen file with ".log" appended, e.g. "failed.csv"
-                    // becomes "failed.csv.log".
-                    var logPathName = Path.ChangeExtension(pathNameToCopy, Path.GetExtension(pathNameToCopy) + ".log");
-                    using (var sourceStream = File.OpenRead(tempCsvPathName))
-                    using (var outStream = File.Open(pathNameToCopy, FileMode.Create, FileAccess.Write, FileShare.Write))
-                    using (var logSourceStream = File.OpenRead(tempLogPathName))
-                    using (var logOutStream = File.Open(logPathName, FileMode.Create, FileAccess.Write, FileShare.Write))
+                    var pathNameToCopy = GetSavePathName("Save failed rows to a new CSV file?");
+                    if (!string.IsNullOrWhiteSpace(pathNameToCopy))
                     {
-                        sourceStream.CopyTo(outStream);
-                        logSourceStream.CopyTo(logOutStream);
+                        // The log sits beside the chosen file with ".log" appended, e.g. "failed.csv"
+                        // becomes "failed.csv.log".
+                        var logPathName = Path.ChangeExtension(pathNameToCopy, Path.GetExtension(pathNameToCopy) + ".log");
+                        using (var sourceStream = File.OpenRead(tempCsvPathName))
+                        using (var outStream = File.Open(pathNameToCopy, FileMode.Create, FileAccess.Write, FileShare.Write))
+                        using (var logSourceStream = File.OpenRead(tempLogPathName))
+                        using (var logOutStream = File.Open(logPathName, FileMode.Create, FileAccess.Write, FileShare.Write))
+                        {
+                            sourceStream.CopyTo(outStream);
+                            logSourceStream.CopyTo(logOutStream);
+                        }
                     }
                 }
             }
-
-            if (File.Exists(tempCsvPathName))
-                File.Delete(tempCsvPathName);
-            if (File.Exists(tempLogPathName))
-                File.Delete(tempLogPathName);
+            finally
+            {
+                if (File.Exists(tempCsvPathName))
+                    File.Delete(tempCsvPathName);
+                if (File.Exists(tempLogPathName))
+                    File.Delete(tempLogPathName);
+            }
         }
 
         private bool ImportUsersCommand_CanExecute()
@@ -858,10 +863,13 @@ namespace FenlaVio.ProjectCost.UserImport
                     Log.Write(e.ToString());
                     OnShowMessage(new ShowMessageEventArgs(e.Message, "Error"));
                 }
-                // tempCsvFile stays null for CSV input, and File.Exists returns false for null, so
-                // nothing is deleted in that case.
-                if (File.Exists(tempCsvFile))
-                    File.Delete(tempCsvFile);
+                finally
+                {
+                    // tempCsvFile stays null for CSV input, and File.Exists returns false for null, so
+                    // nothing is deleted in that case.
+                    if (File.Exists(tempCsvFile))
+                        File.Delete(tempCsvFile);
+                }
             }
         }
 

@@ -771,30 +771,35 @@ namespace IxsaRen.UserImport
 
             this.StatusMessage = statusMessage;
 
-            if (saveErrors)
+            try
             {
-                var csvSavePathName = this.GetSavePathName?.Invoke("Save failed rows to a new CSV file?");
-
-                if (!string.IsNullOrWhiteSpace(csvSavePathName))
+                if (saveErrors)
                 {
-                    // The log sits next to the saved CSV with ".log" appended after the full
-                    // extension. For example, "fails.csv" produces "fails.csv.log".
-                    var logSavePathName = Path.ChangeExtension(csvSavePathName, Path.GetExtension(csvSavePathName) + ".log");
-                    using (var csvFileStream = File.OpenRead(templCsvPathName))
-                    using (var csvNewFileStream = File.Open(csvSavePathName, FileMode.Create, FileAccess.Write, FileShare.Write))
-                    using (var logFileStream = File.OpenRead(tempLogPathName))
-                    using (var logNewFileStream = File.Open(logSavePathName, FileMode.Create, FileAccess.Write, FileShare.Write))
+                    var csvSavePathName = this.GetSavePathName?.Invoke("Save failed rows to a new CSV file?");
+
+                    if (!string.IsNullOrWhiteSpace(csvSavePathName))
                     {
-                        csvFileStream.CopyTo(csvNewFileStream);
-                        logFileStream.CopyTo(logNewFileStream);
+                        // The log sits next to the saved CSV with ".log" appended after the full
+                        // extension. For example, "fails.csv" produces "fails.csv.log".
+                        var logSavePathName = Path.ChangeExtension(csvSavePathName, Path.GetExtension(csvSavePathName) + ".log");
+                        using (var csvFileStream = File.OpenRead(templCsvPathName))
+                        using (var csvNewFileStream = File.Open(csvSavePathName, FileMode.Create, FileAccess.Write, FileShare.Write))
+                        using (var logFileStream = File.OpenRead(tempLogPathName))
+                        using (var logNewFileStream = File.Open(logSavePathName, FileMode.Create, FileAccess.Write, FileShare.Write))
+                        {
+                            csvFileStream.CopyTo(csvNewFileStream);
+                            logFileStream.CopyTo(logNewFileStream);
+                        }
                     }
                 }
             }
-
-            if (File.Exists(templCsvPathName))
-                File.Delete(templCsvPathName);
-            if (File.Exists(tempLogPathName))
-                File.Delete(tempLogPathName);
+            finally
+            {
+                if (File.Exists(templCsvPathName))
+                    File.Delete(templCsvPathName);
+                if (File.Exists(tempLogPathName))
+                    File.Delete(tempLogPathName);
+            }
         }
 
 
@@ -834,10 +839,13 @@ namespace IxsaRen.UserImport
                     Log.Write(ex.ToString());
                     this.OnShowMessage(new ShowMessageEventArgs(ex.Message, "Error"));
                 }
-                // File.Exists returns false for null, so this is also correct when no temp file
-                // was created.
-                if (File.Exists(tempCsvFile))
-                    File.Delete(tempCsvFile);
+                finally
+                {
+                    // File.Exists returns false for null, so this is also correct when no temp file
+                    // was created.
+                    if (File.Exists(tempCsvFile))
+                        File.Delete(tempCsvFile);
+                }
             }
         }
 
