@@ -48,10 +48,10 @@ namespace FenlaVio.ProjectCost.UserImport
     {
       // Order matters: an already loaded match, then a sibling .dll, then normal probing by full
       // name.
-      var asmTest = AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies().FirstOrDefault(asm => string.Equals(asm.FullName, args.Name, StringComparison.OrdinalIgnoreCase));
-      if (asmTest != null)
+      var loadedAssembly = AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies().FirstOrDefault(asm => string.Equals(asm.FullName, args.Name, StringComparison.OrdinalIgnoreCase));
+      if (loadedAssembly != null)
       {
-        return asmTest;
+        return loadedAssembly;
       }
 
       var assemblyName = new System.Reflection.AssemblyName(args.Name);

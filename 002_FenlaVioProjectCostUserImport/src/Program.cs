@@ -104,7 +104,7 @@ namespace FenlaVio.ProjectCost.UserImport
                {
                // Reflection-only loading checks that the library can be found without running any
                // of its code.
-               Assembly assembly = Assembly.ReflectionOnlyLoad(assemblyName);
+               Assembly.ReflectionOnlyLoad(assemblyName);
                }
             catch (FileNotFoundException)
                {
@@ -120,7 +120,7 @@ namespace FenlaVio.ProjectCost.UserImport
                   {
                   if (helper.LoadAssembly(fileInfo.FullName, "CreateUsersAppDomain") == false)
                      continue;
-                  Func<Assembly, List<TypeData>> func1 = (assembly) =>
+                  Func<Assembly, List<TypeData>> findDataAccessTypes = (assembly) =>
                   {
                      var types = assembly.GetExportedTypes();
                      var customTypes = new List<TypeData>();
@@ -130,7 +130,7 @@ namespace FenlaVio.ProjectCost.UserImport
                         customTypes.Add(new TypeData(type.Assembly.Location, type.FullName));
                      return customTypes;
                   };
-                  Func<Assembly, List<TypeData>> func2 = (assembly) =>
+                  Func<Assembly, List<TypeData>> findImportUserTypes = (assembly) =>
                   {
                      var types = assembly.GetExportedTypes();
                      var customTypes = new List<TypeData>();
@@ -141,26 +141,26 @@ namespace FenlaVio.ProjectCost.UserImport
 
                   try
                      {
-                     var dataAccessList = helper.Reflect(fileInfo.FullName, func1);
-                     var importerList = helper.Reflect(fileInfo.FullName, func2);
+                     var dataAccessList = helper.Reflect(fileInfo.FullName, findDataAccessTypes);
+                     var importerList = helper.Reflect(fileInfo.FullName, findImportUserTypes);
 
                      // A file counts as a plug-in only with exactly one IDataAccess and exactly
                      // one IImportUser type; zero or several are skipped.
                      if (dataAccessList.Count == 1 && importerList.Count == 1)
                         {
                         Assembly assembly = Assembly.LoadFile(fileInfo.FullName);
-                        var type1 = assembly.ExportedTypes.First((a) => { return a.FullName == dataAccessList[0].ClassName; });
-                        var type2 = assembly.ExportedTypes.First((a) => { return a.FullName == importerList[0].ClassName; });
+                        var dataAccessType = assembly.ExportedTypes.First((a) => { return a.FullName == dataAccessList[0].ClassName; });
+                        var importUserType = assembly.ExportedTypes.First((a) => { return a.FullName == importerList[0].ClassName; });
 
                         string productVersion;
                         // An instance is created just to read the version and is disposed at once;
                         // a blank version rejects the plug-in.
-                        using (var dataAccess = (IDataAccess)Activator.CreateInstance(type1))
+                        using (var dataAccess = (IDataAccess)Activator.CreateInstance(dataAccessType))
                            {
                            productVersion = dataAccess.ProductVersion;
                            }
-                        if (type1 != null && type2 != null && !String.IsNullOrWhiteSpace(productVersion))
-                           CreateUserApps.Add(new CreateUserApp(type1, type2, Path.GetFileNameWithoutExtension(fileInfo.Name), productVersion));
+                        if (dataAccessType != null && importUserType != null && !String.IsNullOrWhiteSpace(productVersion))
+                           CreateUserApps.Add(new CreateUserApp(dataAccessType, importUserType, Path.GetFileNameWithoutExtension(fileInfo.Name), productVersion));
                         }
                      }
                   catch (Exception)
