@@ -60,9 +60,9 @@ namespace FenlaVio.ProjectCost.UserImport
             this.ImportUsersCommand = new DelegateCommand(this.ImportUsersCommand_Execute, this.ImportUsersCommand_CanExecute);
             this.LookupFileCommand = new DelegateCommand(LookupFileCommand_Execute, LookupFileCommand_CanExecute);
             this.ViewLogCommand = new DelegateCommand(ViewLogCommand_Execute, ViewLogCommand_CanExecute);
-            this.allCompanies = new Collection<UserImport.ICompany>();
-            this.systems = new ObservableCollection<UserImport.ICompany>();
-            this.companies = new ObservableCollection<UserImport.ICompany>();
+            this.allCompanies = new Collection<ICompany>();
+            this.systems = new ObservableCollection<ICompany>();
+            this.companies = new ObservableCollection<ICompany>();
             // set fields from last saved settings
             this.SqlServer = ApplicationSettings.SqlServer;
             this.SqlLoginId = ApplicationSettings.SqlLoginId;
@@ -461,7 +461,7 @@ namespace FenlaVio.ProjectCost.UserImport
             }
         }
 
-        private async Task<string> ConnectAsnyc()
+        private async Task<string> ConnectAsync()
         {
             return await Task.Run(() =>
             {
@@ -533,7 +533,7 @@ namespace FenlaVio.ProjectCost.UserImport
                 else
                 {
                     IsBusy = true;
-                    string message = await ConnectAsnyc();
+                    string message = await ConnectAsync();
                     IsBusy = false;
                     if (message != null)
                         OnShowMessage(new ShowMessageEventArgs(message, "Connect"));
@@ -560,7 +560,7 @@ namespace FenlaVio.ProjectCost.UserImport
                     using (TextWriter tw = new StreamWriter(outStream))
                     using (var csv = new CsvHelper.CsvWriter(tw))
                     {
-                        int attributesCount = 0;
+                        int elementIndex = 0;
                         csv.Configuration.HasHeaderRecord = true;
                         var helper = new PropertyHelper(SelectedCreateUserApp.ImportUserType);
                         // generate the header attributes
@@ -573,7 +573,7 @@ namespace FenlaVio.ProjectCost.UserImport
                         {
                             // Reports the zero-based element index before each row is written, so
                             // the first report is 0.
-                            progress?.Report(attributesCount++);
+                            progress?.Report(elementIndex++);
                             foreach (var attribute in helper.Properties)
                                 csv.WriteField(element.GetChildTextValue(attribute, false) ?? string.Empty);
                             csv.NextRecord();
@@ -619,7 +619,7 @@ namespace FenlaVio.ProjectCost.UserImport
             // Runs on a worker thread. It returns true when any row was written to the failed-rows
             // file, so the caller knows whether to offer saving it. An exception caught here ends
             // the import with the counts so far.
-            Func<bool> f = () =>
+            Func<bool> importUsers = () =>
             {
                 bool saveErrors = false; // set to true when/if any failures should be saved
                 try
@@ -769,7 +769,7 @@ namespace FenlaVio.ProjectCost.UserImport
 
             // update the progress bar
             UpdateProgress(true, 0, false);
-            bool saveErrors = await Task.Run(f);
+            bool saveErrors = await Task.Run(importUsers);
             // With inProcess false, this sets the timer's Tag to 10 if none is set. Timer_Tick
             // then shows "Processing Complete" for 10 more ticks of 200 ms (about 2 seconds) and
             // then stops the timer.

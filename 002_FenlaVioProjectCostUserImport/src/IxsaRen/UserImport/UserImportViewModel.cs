@@ -442,7 +442,7 @@ namespace IxsaRen.UserImport
         /// connect and a null company list are both reported as "Login failed". The server and
         /// login are saved to settings only after the companies have loaded.
         /// </summary>
-        private async Task<string> ConnectAsnyc()
+        private async Task<string> ConnectAsync()
         {
             return await Task.Run(() =>
              {
@@ -513,7 +513,7 @@ namespace IxsaRen.UserImport
                 else
                 {
                     this.IsBusy = true;
-                    string result = await this.ConnectAsnyc();
+                    string result = await this.ConnectAsync();
                     this.IsBusy = false;
                     if (result != null)
                         this.OnShowMessage(new ShowMessageEventArgs(result, "Connect"));
