@@ -399,7 +399,7 @@ namespace FenlaVio.ProjectCost.CreateUsers
         {
           using (Stream resourceStream = GetStream(resourceInformation[0]))
           {
-            if (resourceStream != null && resourceStream.Length > 0 && resourceStream.Length < 2147483647)
+            if (resourceStream != null && resourceStream.Length > 0 && resourceStream.Length < int.MaxValue)
             {
               var buffer = new byte[resourceStream.Length];
               resourceStream.Read(buffer, 0, (int) resourceStream.Length);
@@ -662,7 +662,7 @@ namespace FenlaVio.ProjectCost.CreateUsers
   // CreateUsersService.cs
 
   [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Required)]
-  [ServiceBehavior(Namespace = "http://projectcost.example/ProjectCost/CreateUsers/Service/2014/09")]
+  [ServiceBehavior(Namespace = WcfNamespaces.ServiceNamespace)]
   [DesignerCategory("Code")]
   [ToolboxItem(false)]
   public class CreateUsersService : ICreateUsersService
