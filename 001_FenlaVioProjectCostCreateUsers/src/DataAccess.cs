@@ -438,8 +438,7 @@ namespace FenlaVio.ProjectCost.CreateUsers
                 // The stored text is Base64 of the 28 salt bytes followed by the 32-byte SHA-256
                 // digest, 60 bytes in all, so it is 80 characters long and fits the 100-character
                 // @UserPassword parameter.
-                encryptedUserPassword
- = System.Convert.ToBase64String(salt.Concat(sha256.ComputeHash(key.Concat(passwordBytes).Concat(salt).ToArray())).ToArray());
+                encryptedUserPassword = System.Convert.ToBase64String(salt.Concat(sha256.ComputeHash(key.Concat(passwordBytes).Concat(salt).ToArray())).ToArray());
             }
 
             // absorb goofy SQL stored procedure ideas

@@ -83,25 +83,25 @@ namespace FenlaVio.ProjectCost.CreateUsers.UserImport
 
                     // The error list is never empty at this point, as the table-building
                     // constructor requires.
-                    var cues = new Collection<CreateUserError>();
+                    var createUserErrors = new Collection<CreateUserError>();
 
                     foreach (UserError error in errors)
                     {
-                        cues.Add(new CreateUserError(error.PropertyName, error.PropertyValue, error.ErrorMessage));
+                        createUserErrors.Add(new CreateUserError(error.PropertyName, error.PropertyValue, error.ErrorMessage));
                     }
 
-                    return new CreateUserResponse(cues);
+                    return new CreateUserResponse(createUserErrors);
                 }
-                catch (CreateUserException cue)
+                catch (CreateUserException ex)
                 {
                     // The inner exception is logged here because only the outer message goes back
                     // to the caller.
-                    if (cue.InnerException != null)
+                    if (ex.InnerException != null)
                     {
-                        Log.Warn("Inner Exception", cue.InnerException, dataAccess);
+                        Log.Warn("Inner Exception", ex.InnerException, dataAccess);
                     }
 
-                    return new CreateUserResponse(cue.Message);
+                    return new CreateUserResponse(ex.Message);
                 }
             }
             else
