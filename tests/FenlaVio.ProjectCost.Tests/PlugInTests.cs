@@ -11,7 +11,7 @@ using Xunit;
 namespace FenlaVio.ProjectCost.Tests
 {
     /// <summary>
-    /// The plug-in's jobs on the SQL Server stand-in. Its constructor's strong-name check cannot pass
+    /// The plug-in's work on the SQL Server stand-in. Its constructor's strong-name check cannot pass
     /// under Mono, so each test begins behind it with an uninitialized object, then calls the real
     /// Connect, GetCompanies and CreateUser.
     /// </summary>

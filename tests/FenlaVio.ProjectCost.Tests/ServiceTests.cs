@@ -5,7 +5,7 @@ using Xunit;
 namespace FenlaVio.ProjectCost.Tests
 {
     /// <summary>
-    /// The service's job on the SQL Server stand-in, with the settings of this project's App.config.
+    /// The service's work on the SQL Server stand-in, with the settings of this project's App.config.
     /// </summary>
     public class ServiceTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace FenlaVio.ProjectCost.Tests
 {
     /// <summary>
-    /// What the UserImport program's jobs rest on outside WPF.
+    /// What the UserImport program rests on outside WPF.
     /// </summary>
     public class UserImportTests
     {
