@@ -52,7 +52,7 @@ namespace FenlaVio.ProjectCost.UserImport
         // order.
         foreach (var errorGroup in from g in this group g by new { g.ErrorSource, g.RowNumber })
         {
-          sb.AppendFormat(string.Format("Row: {0}, Error Source: {1}", errorGroup.Key.RowNumber, errorGroup.Key.ErrorSource)).AppendLine();
+          sb.AppendFormat("Row: {0}, Error Source: {1}", errorGroup.Key.RowNumber, errorGroup.Key.ErrorSource).AppendLine();
 
           sb.AppendFormat(elementFormat, propertyNameHeader, propertyValueHeader, errorHeader).AppendLine();
           sb.AppendFormat(elementFormat,
