@@ -80,12 +80,6 @@ namespace FenlaVio.ProjectCost.UserImport.Utility
         public Rect NormalPosition;
         #endregion Public fields
     }
-}
-
-namespace FenlaVio.ProjectCost.UserImport.Utility
-{
-    using System.Runtime.InteropServices;
-    using System.Xml.Serialization;
 
     /// <summary>
     /// Win32 POINT structure.
